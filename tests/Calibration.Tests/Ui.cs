@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using ClosedXML.Excel;
-using Microsoft.Win32;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -57,9 +56,10 @@ namespace Calibration.Tests
         internal static string Sample()
         {
             string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            foreach (string file in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample"), "*", SearchOption.AllDirectories))
+            string sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample");
+            foreach (string file in Directory.GetFiles(sample, "*", SearchOption.AllDirectories))
             {
-                string target = dir + file.Substring(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample").Length);
+                string target = dir + file.Substring(sample.Length);
                 Directory.CreateDirectory(Path.GetDirectoryName(target));
                 File.Copy(file, target);
             }

@@ -109,11 +109,12 @@ namespace Calibration.Tests
             foreach (string account in new[] { "P", "C", "ST", "I", "E", "IN", "PT" })
                 data.Add(data.Count + 300, new IndexingData(account, data.Count + 300, account, null, null, "", null, null, null));
             var creator = new IndexingDataCreator();
+            var coaData = new COAData(Path.Combine(Ui.Sample(), "COA.DAT"));
 
             Assert.Equal(110, creator.GetL1Data(data, "L1")[0].MaterialIndex);
             Assert.Null(creator.GetL1Data(data, "L2")[0].MaterialIndex);
-            Assert.Equal(110, creator.GetL2Data(data, "L2", new COAData(Path.Combine(Ui.Sample(), "COA.DAT")))[0].MaterialIndex);
-            Assert.Null(creator.GetL2Data(data, "L3", new COAData(Path.Combine(Ui.Sample(), "COA.DAT")))[0].MaterialIndex);
+            Assert.Equal(110, creator.GetL2Data(data, "L2", coaData)[0].MaterialIndex);
+            Assert.Null(creator.GetL2Data(data, "L3", coaData)[0].MaterialIndex);
         }
 
         [Theory]

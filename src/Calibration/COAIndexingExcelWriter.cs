@@ -78,11 +78,9 @@ namespace Calibration
             bool bWriteSucceeded = false;
             try
             {
-                WriteCalibrationExcelFiles();
+                bWriteSucceeded = WriteCalibrationExcelFiles();
 
                 Thread.CurrentThread.CurrentCulture = m_OldCultureInfo;
-
-                bWriteSucceeded = true;
             }
             catch (Exception ex)
             {
@@ -148,7 +146,7 @@ namespace Calibration
 
                             dMaterialIndex = Helper.ParseDoubleFromString(Helper.ParseSubstringFromLine(line, 19, 6));
 
-                            if (dBeginCOANum.Value != 0 && dBeginCOANum.Value < 100000000 && dEndCOANum.Value != 0 && dEndCOANum.Value < 100000000)
+                            if (dBeginCOANum.HasValue && dEndCOANum.HasValue && dBeginCOANum.Value != 0 && dBeginCOANum.Value < 100000000 && dEndCOANum.Value != 0 && dEndCOANum.Value < 100000000)
                             {
                                 AllCOAs = ReadCOAData.GetAllCOANumInRange(ref ReadCOAData.m_Definitions, dBeginCOANum.Value, dEndCOANum.Value);
                                 if (AllCOAs != null)
@@ -184,7 +182,7 @@ namespace Calibration
 
                             dManHourIndex = Helper.ParseDoubleFromString(Helper.ParseSubstringFromLine(line, 19, 6));
 
-                            if (dBeginCOANum.Value != 0 && dBeginCOANum.Value < 100000000 && dEndCOANum.Value != 0 && dEndCOANum.Value < 100000000)
+                            if (dBeginCOANum.HasValue && dEndCOANum.HasValue && dBeginCOANum.Value != 0 && dBeginCOANum.Value < 100000000 && dEndCOANum.Value != 0 && dEndCOANum.Value < 100000000)
                             {
                                 AllCOAs = ReadCOAData.GetAllCOANumInRange(ref ReadCOAData.m_Definitions, dBeginCOANum.Value, dEndCOANum.Value);
                                 if (AllCOAs != null)
@@ -224,7 +222,7 @@ namespace Calibration
                             dConstructionLocation = Helper.ParseDoubleFromString(Helper.ParseSubstringFromLine(line, 33, 6));
                             dMatlEscalation = Helper.ParseDoubleFromString(Helper.ParseSubstringFromLine(line, 19, 6));
 
-                            if (dBeginCOANum.Value != 0 && dBeginCOANum.Value < 100000000 && dEndCOANum.Value != 0 && dEndCOANum.Value < 100000000)
+                            if (dBeginCOANum.HasValue && dEndCOANum.HasValue && dBeginCOANum.Value != 0 && dBeginCOANum.Value < 100000000 && dEndCOANum.Value != 0 && dEndCOANum.Value < 100000000)
                             {
 
                                 AllCOAs = ReadCOAData.GetAllCOANumInRange(ref ReadCOAData.m_Definitions, dBeginCOANum.Value, dEndCOANum.Value);

@@ -346,6 +346,9 @@ namespace Calibration
 
             foreach (var row in dictIndexingL1Copy.Values)
             {
+                //An account with no COA keeps its placeholder, which has no account: leave it out
+                if (row.Account == null)
+                    continue;
                 String L1Group = "";
                 String strAccount = "";
                 bool bConflict = false;

@@ -25,6 +25,19 @@ namespace Calibration.Tests
         }
 
         [Fact]
+        public void L1_AccountWithNoCOA_LeftOut()
+        {
+            string dir = Ui.Sample();
+            string coa = Path.Combine(dir, "COA.DAT");
+            File.WriteAllLines(coa, File.ReadAllLines(coa).Where(line => !line.Contains("401")));
+            List<string> rows;
+            Ui.Export(dir, 1, out rows);
+
+            Assert.Equal(7, rows.Count);
+            Assert.DoesNotContain(rows, row => row.StartsWith("(4) Civil"));
+        }
+
+        [Fact]
         public void L2_OneRowPerCategory_ThroughAllocations()
         {
             List<string> rows;
@@ -38,10 +51,13 @@ namespace Calibration.Tests
         }
 
         [Fact]
-        public void L3_OneRowPerCOA_OfBothWidths()
+        public void L3_OneRowPerCOA_OfBothWidths_CardWithNoRangeSkipped()
         {
+            string dir = Ui.Sample();
+            string indexing = Path.Combine(dir, "INDEXING.DAT");
+            File.WriteAllText(indexing, File.ReadAllText(indexing).Replace("CALIBRATION LEVEL:L1", "CALIBRATION LEVEL:L1\nX2 MATL            110.00"));
             List<string> rows;
-            List<string> messages = Ui.Export(Ui.Sample(), 3, out rows);
+            List<string> messages = Ui.Export(dir, 3, out rows);
 
             Assert.Empty(messages);
             Assert.Equal(13, rows.Count);
@@ -115,6 +131,19 @@ namespace Calibration.Tests
             Assert.Null(creator.GetL1Data(data, "L2")[0].MaterialIndex);
             Assert.Equal(110, creator.GetL2Data(data, "L2", coaData)[0].MaterialIndex);
             Assert.Null(creator.GetL2Data(data, "L3", coaData)[0].MaterialIndex);
+        }
+
+        [Fact]
+        public void Write_ReturnsFalse_WhenWorkbookCannotBeWritten()
+        {
+            string dir = Ui.Sample();
+            int level = 0;
+            bool written = true;
+            List<string> messages = Ui.Answer(() => written = new COAIndexingExcelWriter(Path.Combine(dir, "COA.DAT"), Path.Combine(dir, "INDEXING.DAT"), dir,
+                Path.Combine(dir, "missing", "out.xlsx"), ref level).Write(), Ui.Choose(3));
+
+            Assert.False(written);
+            Assert.Contains(messages, m => m.StartsWith("Exception: "));
         }
 
         [Theory]

@@ -71,7 +71,6 @@ namespace Calibration
         private bool AddDefinition(ref SortedList<int, COADefinition> Defs, string A1Card)
         {
             bool retVal = false;
-            int cardLength = A1Card.Length;
             string strCOA = Helper.ParseSubstringFromLine(A1Card, 70, 8);
             if (string.IsNullOrWhiteSpace(strCOA))
                 strCOA = Helper.ParseSubstringFromLine(A1Card, 9, 4);

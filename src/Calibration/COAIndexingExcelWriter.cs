@@ -121,9 +121,6 @@ namespace Calibration
                         //Increment Line Counter
                         runningLines += 1;
 
-                        //Get length of line to avoid manipulating strings that are too short
-                        int currentlength = line.Length;
-
                         //X2
                         if (line.StartsWith("X2"))
                         {

@@ -153,7 +153,6 @@ namespace Calibration
                         double? matindex = Helper.ParseDoubleFromString(this.GetCellValueAsString(r, 13));
                         double? mhindex = Helper.ParseDoubleFromString(this.GetCellValueAsString(r, 12));
                         int? coa = Helper.ParseInt32FromString(this.GetCellValueAsString(r, 2));
-                        string title = this.GetCellValueAsString(r, 2);
                         this.SetL3Card(coa, matindex, mhindex);
                         r++;
                     }
@@ -215,7 +214,6 @@ namespace Calibration
 
                         double? matindex = Helper.ParseDoubleFromString(this.GetCellValueAsString(r, 15));
                         double? mhindex = Helper.ParseDoubleFromString(this.GetCellValueAsString(r, 14));
-                        string title = this.GetCellValueAsString(r, 2);
                         this.SetL1Card(this.GetCellValueAsString(r, 2), matindex, mhindex);
 
                     }
@@ -454,7 +452,7 @@ namespace Calibration
                     retvalue = (string)regSubKey.GetValue(subkey);
                     regSubKey = null;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
 
                 }

@@ -436,8 +436,7 @@ namespace Calibration
             List<L2Calibration> L2InputData = new List<L2Calibration>();
 
             //Read the COACategories (COA Groups) excel file. The Data stored in a dictionary format.
-            Dictionary<string, COACategories> dictCOACategories = new Dictionary<string, COACategories>();
-            dictCOACategories = COACategories.ReadCOACategories(ReadCOAData);
+            Dictionary<string, COACategories> dictCOACategories = COACategories.ReadCOACategories(ReadCOAData);
 
             string strException = "";
             int iCat = 1;

@@ -443,7 +443,7 @@ namespace Calibration
         private string ReadRegistryInfo(string subkey)
         {
             string retvalue = string.Empty;
-            string regsubkeypath = string.Format("Software\\BelneLia\\Aspen Icarus Products\\{0}\\Kbase {0}\\InstallDir", "40.0");
+            string regsubkeypath = string.Format("Software\\BelneLia\\Aspen Icarus Products\\{0}\\Kbase {0}\\InstallDir", EEHTMLHelp.HelpVersioning.EE_APP_INTERNAL_VERSION);
             RegistryKey regSubKey = Registry.CurrentUser.OpenSubKey(regsubkeypath, true);
             if (regSubKey != null)
             {
